@@ -32,7 +32,7 @@ namespace Cylatra.Stubs
 
         public TranslateServer(int port)
         {
-            string file = Path.Combine(Path.GetDirectoryName(typeof(TranslateServer).Assembly.Location), "glossary.txt");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "glossary.txt");
             string[][] pairs = File.ReadAllLines(file, Encoding.UTF8).Where(line => line.Contains('\t')).Select(line => line.Split('\t')).ToArray();
             this.toEnglish = pairs.OrderByDescending(pair => pair[0].Length).ToArray();
             this.toChinese = pairs.OrderByDescending(pair => pair[1].Length).ToArray();
@@ -144,6 +144,10 @@ namespace Cylatra.Stubs
             if (address == "fanyi.youdao.com/translate")
             {
                 string type = query["type"] ?? "";
+                if (type.IndexOf('2') < 0 || type != type.ToUpperInvariant())
+                {
+                    return "{\"errorCode\":40}";
+                }
                 string to = type.Substring(type.IndexOf('2') + 1);
                 IEnumerable<string> lines = Regex.Split(query["i"] ?? "", "\r?\n").Select(src =>
                     string.Format("[{{\"src\":\"{0}\",\"tgt\":\"{1}\"}}]", Json(src), Json(this.Translate(src, to))));
