@@ -19,7 +19,6 @@ namespace Cylatra.Chinese.Tests
         {
             TranslateServer server = new TranslateServer(0);
             server.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", server.Port);
             return server;
         }
 

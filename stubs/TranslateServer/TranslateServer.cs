@@ -162,7 +162,7 @@ namespace Cylatra.Stubs
         /// </summary>
         private string Translate(string text, string to)
         {
-            to = to.ToLowerInvariant().Replace('_', '-');
+            to = to.ToLowerInvariant();
             bool chinese = to.StartsWith("zh");
             if (!chinese && to != "en")
             {
