@@ -124,9 +124,10 @@ namespace Cylatra.Chinese
         }
 
         /// <summary>
-        /// Shared between AutoTranslate and Translatecol outside the lock, so concurrent callers
-        /// can overwrite each other's language pair.
+        /// The language pair AutoTranslate hands to Translatecol; one for each thread, so
+        /// concurrent callers keep their own.
         /// </summary>
+        [ThreadStatic]
         private static string[] ft = null;
 
         static Random rd = new Random();
@@ -192,8 +193,7 @@ namespace Cylatra.Chinese
                     }
                     else
                     {
-                        // Only the first quoted segment after "[[[" is kept, which is the first
-                        // translated sentence.
+                        // The translated sentences of the first array are joined in order.
                         str = GoogleTranslate.getInside(str);
                         if (str != "")
                         {
@@ -246,7 +246,7 @@ namespace Cylatra.Chinese
                 HttpProc httpProc = new HttpProc()
                 {
                     WebProxy = WebRequest.DefaultWebProxy,
-                    Address = string.Concat(new string[] { GoogleTranslate.ggs[GoogleTranslate.rd.Next((int)GoogleTranslate.ggs.Length)], "/translate_a/t?client=t&sl=ko&tl=", t, "&hl=", f, "&sc=2&ie=UTF-8&oe=UTF-8&oc=5&prev=conf&psl=", f, "&ptl=", t, "&otf=1&it=sel.6068,srcd_gms.2636&ssel=4&tsel=0&q=", HttpUtility.UrlEncode(han, Encoding.UTF8) })
+                    Address = string.Concat(new string[] { GoogleTranslate.ggs[GoogleTranslate.rd.Next((int)GoogleTranslate.ggs.Length)], "/translate_a/t?client=t&sl=", f, "&tl=", t, "&hl=", f, "&sc=2&ie=UTF-8&oe=UTF-8&oc=5&prev=conf&psl=", f, "&ptl=", t, "&otf=1&it=sel.6068,srcd_gms.2636&ssel=4&tsel=0&q=", HttpUtility.UrlEncode(han, Encoding.UTF8) })
                 };
                 httpProc.Encoding = Encoding.UTF8;
                 httpProc.Proc();
@@ -264,7 +264,8 @@ namespace Cylatra.Chinese
         private static string getInside(string html)
         {
             string content;
-            Regex regex = new Regex("\\[\\[\\[\"(?<content>.*?)\"");
+            // Each sentence is an array whose first string is its translation, escapes included.
+            Regex regex = new Regex("\\[\\[(?:\\[\"(?<content>(?:[^\"\\\\]|\\\\.)*)\"(?:\"(?:[^\"\\\\]|\\\\.)*\"|[^\"\\[\\]])*\\],?)+");
             Match match = regex.Match(html);
             if (!match.Success)
             {
@@ -272,7 +273,7 @@ namespace Cylatra.Chinese
             }
             else
             {
-                content = match.Groups["content"].Value;
+                content = Regex.Unescape(string.Concat(match.Groups["content"].Captures.Cast<Capture>().Select(capture => capture.Value)));
             }
             return content;
         }

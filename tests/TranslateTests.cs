@@ -83,6 +83,7 @@ namespace Cylatra.Chinese.Tests
         public void GoogleWritesUnknownChineseAsPinyinAndKeepsBlankText()
         {
             Assert.Equal("hello Bei  Jing ", GoogleTranslate.AutoTranslate("你好北京", "cn-en"));
+            Assert.Equal("hello。thank you。", GoogleTranslate.AutoTranslate("你好。谢谢。", "cn-en"));
             Assert.Equal(" \t", GoogleTranslate.Translatecol(" \t", "zh-CN", "en"));
         }
 

@@ -117,7 +117,10 @@ namespace Cylatra.Stubs
             string address = string.Concat(uri.Host, uri.AbsolutePath);
             if (address.StartsWith("translate.google.") && uri.AbsolutePath == "/translate_a/t")
             {
-                return string.Format("[[[\"{0}\",\"{1}\"]],null,\"{2}\"]", Json(this.Translate(query["q"], query["tl"])), Json(query["q"]), query["sl"]);
+                // One array for each sentence, as the service answers.
+                IEnumerable<string> sentences = Regex.Split(query["q"] ?? "", "(?<=[。.!?！？])").Where(src => src != "").Select(src =>
+                    string.Format("[\"{0}\",\"{1}\"]", Json(this.Translate(src, query["tl"], query["sl"])), Json(src)));
+                return string.Format("[[{0}],null,\"{1}\"]", string.Join(",", sentences), query["sl"]);
             }
             if (address == "www.bing.com/translator/")
             {
@@ -158,13 +161,14 @@ namespace Cylatra.Stubs
 
         /// <summary>
         /// Replaces the glossary's words, longest first, toward English ("en") or Chinese (a code
-        /// starting with "zh"); any other target, and any word it doesn't know, stays as it is.
+        /// starting with "zh"); any other target, a source that isn't the glossary's other side, and
+        /// any word it doesn't know, stay as they are. No source means the service detects it.
         /// </summary>
-        private string Translate(string text, string to)
+        private string Translate(string text, string to, string source = null)
         {
             to = to.ToLowerInvariant();
             bool chinese = to.StartsWith("zh");
-            if (!chinese && to != "en")
+            if ((!chinese && to != "en") || (!string.IsNullOrEmpty(source) && !source.ToLowerInvariant().StartsWith(chinese ? "en" : "zh")))
             {
                 return text;
             }
