@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using Cylatra.Http;
 
 namespace Cylatra.Chinese
@@ -112,9 +115,9 @@ namespace Cylatra.Chinese
 
         private static string absString(string content, string strabs)
         {
-            // IndexOf > 0 skips a marker found at position 0. Each pass appends a three-digit
-            // group, e.g. i=0 gives ",340", i=12 gives ",312" and i=123 gives ",123".
-            for (int i = 0; content.IndexOf(strabs) > 0; i++)
+            // Each pass appends a three-digit group, e.g. i=0 gives ",340", i=12 gives ",312" and
+            // i=123 gives ",123".
+            for (int i = 0; content.IndexOf(strabs) > -1; i++)
             {
                 if (i.ToString().Length == 1)
                 {
@@ -153,9 +156,8 @@ namespace Cylatra.Chinese
             string insideStr = Text.GetInsideStr(httpProc.ResHtml, "Default.Constants.RTTAppID = '", "'");
             foreach (string item in ListContent)
             {
-                // The chunk is placed in the URL without encoding, so quotes or ampersands in the
-                // text change the request.
-                string str1 = string.Concat("http://api.microsofttranslator.com/v2/ajax.svc/TranslateArray2?appId=\"", insideStr, "\"&texts=[\"", item, "\"]&from=\"\"&to=\"", targetLanguage, "\"&oncomplete=_mstc7&onerror=_mste7&loc=", localLanguage, "ctr=&rgp=", BingTranslate.RandChar(BingTranslate.RandChar(8).Length));
+                // The chunk is escaped as a JSON string, then URL-encoded.
+                string str1 = string.Concat("http://api.microsofttranslator.com/v2/ajax.svc/TranslateArray2?appId=\"", insideStr, "\"&texts=[\"", HttpUtility.UrlEncode(HttpUtility.JavaScriptStringEncode(item), Encoding.UTF8), "\"]&from=\"\"&to=\"", targetLanguage, "\"&oncomplete=_mstc7&onerror=_mste7&loc=", localLanguage, "&ctr=&rgp=", BingTranslate.RandChar(BingTranslate.RandChar(8).Length));
                 httpProc.Address = str1;
                 httpProc.Proc();
                 s = string.Concat(s, BingTranslate.GetResult(httpProc.ResHtml));
@@ -199,8 +201,8 @@ namespace Cylatra.Chinese
 
         /// <summary>
         /// Takes the span between the TranslatedText and TranslatedTextSentenceLengths keys and
-        /// strips the JSON quote separators. If that span is empty, the whole response is returned
-        /// instead.
+        /// strips the JSON quote separators and escapes. If that span is empty, the whole response
+        /// is returned instead.
         /// </summary>
         private static string GetResult(string p)
         {
@@ -209,7 +211,7 @@ namespace Cylatra.Chinese
             {
                 insideStr = p;
             }
-            insideStr = insideStr.Replace("\":\"", "").Replace("\",\"", "");
+            insideStr = Regex.Unescape(insideStr.Replace("\":\"", "").Replace("\",\"", ""));
             return insideStr;
         }
 

@@ -102,6 +102,7 @@ namespace Cylatra.Chinese.Tests
         public void BingKeepsLineBreaksTabsAndJoinsChunks()
         {
             Assert.Equal("hello\r\nworld\tfriend", Translate.AutoTranslate("你好\r\n世界\t朋友", "cn-en", "bing"));
+            Assert.Equal("friend#1", Translate.AutoTranslate("朋友#1", "cn-en", "bing"));
             // 2500 characters go out as chunks of 1000 and 1500; the last sentence ends the second.
             string longText = string.Concat(string.Concat(Enumerable.Repeat("你好世界。", 499)), "谢谢朋友。");
             string expected = string.Concat(string.Concat(Enumerable.Repeat("hello world。", 499)), "thank you friend。");

@@ -140,7 +140,7 @@ namespace Cylatra.Stubs
                         return "_mste7(\"ArgumentException: Invalid appId\")";
                     }
                 }
-                string text = Regex.Replace(query["texts"] ?? "", "^\\[\"|\"\\]$", "");
+                string text = Regex.Unescape(Regex.Replace(query["texts"] ?? "", "^\\[\"|\"\\]$", ""));
                 string translated = this.Translate(text, (query["to"] ?? "").Trim('"'));
                 return string.Format("_mstc7([{{\"From\":\"\",\"OriginalTextSentenceLengths\":[{0}],\"TranslatedText\":\"{1}\",\"TranslatedTextSentenceLengths\":[{2}]}}])", text.Length, Json(translated), translated.Length);
             }
