@@ -115,12 +115,11 @@ namespace Cylatra.Chinese
         /// <summary>
         /// Pool of regional hosts; googletranslate picks one at random for each request.
         /// </summary>
-        private static string[] ggs;
+        private static string[] hosts;
 
         static GoogleTranslate()
         {
-            string[] strArrays = new string[] { "http://translate.google.cn/", "http://translate.google.com", "http://translate.google.com.hk", "http://translate.google.com.tw", "http://translate.google.ae", "http://translate.google.com.af", "http://translate.google.com.ag", "http://translate.google.com.ai", "http://translate.google.am", "http://translate.google.com.ar", "http://translate.google.as", "http://translate.google.at", "http://translate.google.com.au", "http://translate.google.az", "http://translate.google.ba", "http://translate.google.com.bd", "http://translate.google.be", "http://translate.google.bg", "http://translate.google.com.bh", "http://translate.google.bi", "http://translate.google.com.bn", "http://translate.google.com.bo", "http://translate.google.com.br", "http://translate.google.bs", "http://translate.google.co.bw", "http://translate.google.com.by", "http://translate.google.com.bz", "http://translate.google.ca", "http://translate.google.cd", "http://translate.google.cg", "http://translate.google.ch", "http://translate.google.ci", "http://translate.google.co.ck", "http://translate.google.cl", "http://translate.google.com.co", "http://translate.google.co.cr", "http://translate.google.com.cu", "http://translate.google.cz", "http://translate.google.de", "http://translate.google.dj", "http://translate.google.dk", "http://translate.google.dm", "http://translate.google.com.do", "http://translate.google.com.ec", "http://translate.google.ee", "http://translate.google.com.eg", "http://translate.google.es", "http://translate.google.com.et", "http://translate.google.com.fj", "http://translate.google.fm", "http://translate.google.fr", "http://translate.google.ge", "http://translate.google.gg", "http://translate.google.com.gi", "http://translate.google.gl", "http://translate.google.gm", "http://translate.google.gp", "http://translate.google.gr", "http://translate.google.com.gt", "http://translate.google.gy", "http://translate.google.hr", "http://translate.google.ht", "http://translate.google.hu", "http://translate.google.co.id", "http://translate.google.ie", "http://translate.google.co.il", "http://translate.google.im", "http://translate.google.co.in", "http://translate.google.is", "http://translate.google.it", "http://translate.google.je", "http://translate.google.com.jm", "http://translate.google.jo", "http://translate.google.co.jp", "http://translate.google.co.ke", "http://translate.google.com.kh", "http://translate.google.ki", "http://translate.google.kg", "http://translate.google.co.kr", "http://translate.google.kz", "http://translate.google.la", "http://translate.google.li", "http://translate.google.lk", "http://translate.google.co.ls", "http://translate.google.lt", "http://translate.google.lu", "http://translate.google.lv", "http://translate.google.com.ly", "http://translate.google.co.ma", "http://translate.google.md", "http://translate.google.mn", "http://translate.google.ms", "http://translate.google.com.mt", "http://translate.google.mu", "http://translate.google.mv", "http://translate.google.mw", "http://translate.google.com.mx", "http://translate.google.com.na" };
-            GoogleTranslate.ggs = strArrays;
+            GoogleTranslate.hosts = new string[] { "http://translate.google.cn/", "http://translate.google.com", "http://translate.google.com.hk", "http://translate.google.com.tw", "http://translate.google.ae", "http://translate.google.com.af", "http://translate.google.com.ag", "http://translate.google.com.ai", "http://translate.google.am", "http://translate.google.com.ar", "http://translate.google.as", "http://translate.google.at", "http://translate.google.com.au", "http://translate.google.az", "http://translate.google.ba", "http://translate.google.com.bd", "http://translate.google.be", "http://translate.google.bg", "http://translate.google.com.bh", "http://translate.google.bi", "http://translate.google.com.bn", "http://translate.google.com.bo", "http://translate.google.com.br", "http://translate.google.bs", "http://translate.google.co.bw", "http://translate.google.com.by", "http://translate.google.com.bz", "http://translate.google.ca", "http://translate.google.cd", "http://translate.google.cg", "http://translate.google.ch", "http://translate.google.ci", "http://translate.google.co.ck", "http://translate.google.cl", "http://translate.google.com.co", "http://translate.google.co.cr", "http://translate.google.com.cu", "http://translate.google.cz", "http://translate.google.de", "http://translate.google.dj", "http://translate.google.dk", "http://translate.google.dm", "http://translate.google.com.do", "http://translate.google.com.ec", "http://translate.google.ee", "http://translate.google.com.eg", "http://translate.google.es", "http://translate.google.com.et", "http://translate.google.com.fj", "http://translate.google.fm", "http://translate.google.fr", "http://translate.google.ge", "http://translate.google.gg", "http://translate.google.com.gi", "http://translate.google.gl", "http://translate.google.gm", "http://translate.google.gp", "http://translate.google.gr", "http://translate.google.com.gt", "http://translate.google.gy", "http://translate.google.hr", "http://translate.google.ht", "http://translate.google.hu", "http://translate.google.co.id", "http://translate.google.ie", "http://translate.google.co.il", "http://translate.google.im", "http://translate.google.co.in", "http://translate.google.is", "http://translate.google.it", "http://translate.google.je", "http://translate.google.com.jm", "http://translate.google.jo", "http://translate.google.co.jp", "http://translate.google.co.ke", "http://translate.google.com.kh", "http://translate.google.ki", "http://translate.google.kg", "http://translate.google.co.kr", "http://translate.google.kz", "http://translate.google.la", "http://translate.google.li", "http://translate.google.lk", "http://translate.google.co.ls", "http://translate.google.lt", "http://translate.google.lu", "http://translate.google.lv", "http://translate.google.com.ly", "http://translate.google.co.ma", "http://translate.google.md", "http://translate.google.mn", "http://translate.google.ms", "http://translate.google.com.mt", "http://translate.google.mu", "http://translate.google.mv", "http://translate.google.mw", "http://translate.google.com.mx", "http://translate.google.com.na" };
         }
 
         /// <summary>
@@ -128,15 +127,15 @@ namespace Cylatra.Chinese
         /// concurrent callers keep their own.
         /// </summary>
         [ThreadStatic]
-        private static string[] ft = null;
+        private static string[] languagePair = null;
 
-        static Random rd = new Random();
+        static Random random = new Random();
 
         /// <summary>
         /// Time of the last finished translation, used by the throttle below; it starts at type
         /// load.
         /// </summary>
-        static TimeSpan ts = new TimeSpan(DateTime.Now.Ticks);
+        static TimeSpan lastTranslated = new TimeSpan(DateTime.Now.Ticks);
 
         private static object myLock = new object();
 
@@ -144,15 +143,15 @@ namespace Cylatra.Chinese
         {
             if (direction == "cn-en")
             {
-                GoogleTranslate.ft = new string[] { "zh-CN", "en" };
+                GoogleTranslate.languagePair = new string[] { "zh-CN", "en" };
             }
             else
             {
-                ft = direction.Split(new char[] { '>' });
+                languagePair = direction.Split(new char[] { '>' });
             }
-            // Direction is "cn-en" or "from>to"; a form without '>' leaves ft with one element and
-            // indexing [1] throws.
-            return GoogleTranslate.Translatecol(content, GoogleTranslate.ft[0], GoogleTranslate.ft[1]);
+            // Direction is "cn-en" or "from>to"; a form without '>' leaves languagePair with one
+            // element and indexing [1] throws.
+            return GoogleTranslate.Translatecol(content, GoogleTranslate.languagePair[0], GoogleTranslate.languagePair[1]);
         }
 
 
@@ -167,19 +166,19 @@ namespace Cylatra.Chinese
             else
             {
                 string str = null;
-                // The lock serializes all Google calls, so the spacing and the ts update below
-                // hold across threads.
+                // The lock serializes all Google calls, so the spacing and the lastTranslated update
+                // below hold across threads.
                 lock (GoogleTranslate.myLock)
                 {
-                    TimeSpan dateTime = new TimeSpan(DateTime.Now.Ticks);
-                    TimeSpan timeSpan = dateTime.Subtract(GoogleTranslate.ts).Duration();
+                    TimeSpan now = new TimeSpan(DateTime.Now.Ticks);
+                    TimeSpan elapsed = now.Subtract(GoogleTranslate.lastTranslated).Duration();
                     // If less than a second has passed since the last result, this sleeps the
                     // shortfall plus 0 to 1000 ms of random jitter. For example, 300 ms since the
                     // last call gives a sleep of 700 to 1700 ms.
-                    int totalMilliseconds = (int)timeSpan.TotalMilliseconds - 1000;
-                    if (totalMilliseconds < 0)
+                    int millisecondsPastSecond = (int)elapsed.TotalMilliseconds - 1000;
+                    if (millisecondsPastSecond < 0)
                     {
-                        Thread.Sleep(Math.Abs(totalMilliseconds) + (new Random(Guid.NewGuid().GetHashCode())).Next(0, 1001));
+                        Thread.Sleep(Math.Abs(millisecondsPastSecond) + (new Random(Guid.NewGuid().GetHashCode())).Next(0, 1001));
                     }
                     // Up to three attempts; googletranslate returns null only on an exception.
                     for (int i = 0; str == null && i < 3; i++)
@@ -188,7 +187,8 @@ namespace Cylatra.Chinese
                     }
                     if (str == null)
                     {
-                        // After three failures the result is empty and ts is not updated.
+                        // After three failures the result is empty and lastTranslated is not
+                        // updated.
                         result = "";
                     }
                     else
@@ -223,7 +223,7 @@ namespace Cylatra.Chinese
                                 }
                             }
                         }
-                        GoogleTranslate.ts = new TimeSpan(DateTime.Now.Ticks);
+                        GoogleTranslate.lastTranslated = new TimeSpan(DateTime.Now.Ticks);
                         result = str;
                     }
                 }
@@ -246,7 +246,7 @@ namespace Cylatra.Chinese
                 HttpProc httpProc = new HttpProc()
                 {
                     WebProxy = WebRequest.DefaultWebProxy,
-                    Address = string.Concat(new string[] { GoogleTranslate.ggs[GoogleTranslate.rd.Next((int)GoogleTranslate.ggs.Length)], "/translate_a/t?client=t&sl=", f, "&tl=", t, "&hl=", f, "&sc=2&ie=UTF-8&oe=UTF-8&oc=5&prev=conf&psl=", f, "&ptl=", t, "&otf=1&it=sel.6068,srcd_gms.2636&ssel=4&tsel=0&q=", HttpUtility.UrlEncode(han, Encoding.UTF8) })
+                    Address = string.Concat(new string[] { GoogleTranslate.hosts[GoogleTranslate.random.Next(GoogleTranslate.hosts.Length)], "/translate_a/t?client=t&sl=", f, "&tl=", t, "&hl=", f, "&sc=2&ie=UTF-8&oe=UTF-8&oc=5&prev=conf&psl=", f, "&ptl=", t, "&otf=1&it=sel.6068,srcd_gms.2636&ssel=4&tsel=0&q=", HttpUtility.UrlEncode(han, Encoding.UTF8) })
                 };
                 httpProc.Encoding = Encoding.UTF8;
                 httpProc.Proc();
