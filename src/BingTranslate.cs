@@ -93,46 +93,46 @@ namespace Cylatra.Chinese
         {
             // Half a second of delay before every call spaces out requests made in a loop.
             System.Threading.Thread.Sleep(500);
-            string str = "zh-chs";
-            string str1 = "en";
+            string localLanguage = "zh-chs";
+            string targetLanguage = "en";
             if (direction != "cn-en")
             {
-                string[] strArrays = direction.Split(new char[] { '>' });
-                str = strArrays[0];
-                str1 = strArrays[1];
+                string[] languages = direction.Split(new char[] { '>' });
+                localLanguage = languages[0];
+                targetLanguage = languages[1];
             }
             // CRLF and tab are swapped for digit-and-comma markers that the service passes through
             // untouched, then swapped back in the result.
-            string str2 = "44,685,543,854";
-            string str3 = "32,358,498,546";
+            string lineBreakMarker = "44,685,543,854";
+            string tabMarker = "32,358,498,546";
             // Each marker is lengthened until it no longer occurs in the content, so restoring
             // never turns real text into a line break or tab.
-            str2 = BingTranslate.absString(content, str2);
-            str3 = BingTranslate.absString(content, str3);
-            content = content.Replace("\r\n", str2).Replace("\t", str3);
-            return BingTranslate.bingAuto(BingTranslate.GetTempContent(content), str, str1).Replace(str2, "\r\n").Replace(str3, "\t");
+            lineBreakMarker = BingTranslate.absString(content, lineBreakMarker);
+            tabMarker = BingTranslate.absString(content, tabMarker);
+            content = content.Replace("\r\n", lineBreakMarker).Replace("\t", tabMarker);
+            return BingTranslate.bingAuto(BingTranslate.GetTempContent(content), localLanguage, targetLanguage).Replace(lineBreakMarker, "\r\n").Replace(tabMarker, "\t");
         }
 
-        private static string absString(string content, string strabs)
+        private static string absString(string content, string marker)
         {
             // Each pass appends a three-digit group, e.g. i=0 gives ",340", i=12 gives ",312" and
             // i=123 gives ",123".
-            for (int i = 0; content.IndexOf(strabs) > -1; i++)
+            for (int i = 0; content.IndexOf(marker) > -1; i++)
             {
                 if (i.ToString().Length == 1)
                 {
-                    strabs = string.Concat(strabs, ",34", i.ToString());
+                    marker = string.Concat(marker, ",34", i.ToString());
                 }
                 if (i.ToString().Length == 2)
                 {
-                    strabs = string.Concat(strabs, ",3", i.ToString());
+                    marker = string.Concat(marker, ",3", i.ToString());
                 }
                 if (i.ToString().Length == 3)
                 {
-                    strabs = string.Concat(strabs, ",", i.ToString());
+                    marker = string.Concat(marker, ",", i.ToString());
                 }
             }
-            return strabs;
+            return marker;
         }
 
 
@@ -148,21 +148,21 @@ namespace Cylatra.Chinese
         /// </summary>
         private static string bingAuto(List<string> ListContent, string localLanguage, string targetLanguage)
         {
-            string s = "";
+            string result = "";
             HttpProc httpProc = new HttpProc();
             httpProc.Address = "http://www.bing.com/translator/";
             httpProc.Proc();
             httpProc.WebProxy = WebRequest.DefaultWebProxy;
-            string insideStr = Text.GetInsideStr(httpProc.ResHtml, "Default.Constants.RTTAppID = '", "'");
+            string appId = Text.GetInsideStr(httpProc.ResHtml, "Default.Constants.RTTAppID = '", "'");
             foreach (string item in ListContent)
             {
                 // The chunk is escaped as a JSON string, then URL-encoded.
-                string str1 = string.Concat("http://api.microsofttranslator.com/v2/ajax.svc/TranslateArray2?appId=\"", insideStr, "\"&texts=[\"", HttpUtility.UrlEncode(HttpUtility.JavaScriptStringEncode(item), Encoding.UTF8), "\"]&from=\"\"&to=\"", targetLanguage, "\"&oncomplete=_mstc7&onerror=_mste7&loc=", localLanguage, "&ctr=&rgp=", BingTranslate.RandChar(BingTranslate.RandChar(8).Length));
-                httpProc.Address = str1;
+                string address = string.Concat("http://api.microsofttranslator.com/v2/ajax.svc/TranslateArray2?appId=\"", appId, "\"&texts=[\"", HttpUtility.UrlEncode(HttpUtility.JavaScriptStringEncode(item), Encoding.UTF8), "\"]&from=\"\"&to=\"", targetLanguage, "\"&oncomplete=_mstc7&onerror=_mste7&loc=", localLanguage, "&ctr=&rgp=", BingTranslate.RandChar(8));
+                httpProc.Address = address;
                 httpProc.Proc();
-                s = string.Concat(s, BingTranslate.GetResult(httpProc.ResHtml));
+                result = string.Concat(result, BingTranslate.GetResult(httpProc.ResHtml));
             }
-            return s;
+            return result;
         }
 
         /// <summary>
@@ -172,31 +172,31 @@ namespace Cylatra.Chinese
         /// </summary>
         private static List<string> GetTempContent(string content)
         {
-            List<string> strs = new List<string>();
+            List<string> chunks = new List<string>();
             if (content.Length < 1000)
             {
-                strs.Add(content);
-                return strs;
+                chunks.Add(content);
+                return chunks;
             }
-            string str = "";
+            string chunk = "";
             int count = content.Length / 1000;
             for (int i = 0; i < count; i++)
             {
                 if (i == count - 1)
                 {
-                    str = content.Substring(indexlocal);
+                    chunk = content.Substring(indexlocal);
                 }
                 else
                 {
-                    str = content.Substring(indexlocal, 1000);
+                    chunk = content.Substring(indexlocal, 1000);
                 }
                 indexlocal += 1000;
-                strs.Add(str);
+                chunks.Add(chunk);
             }
             // The offset resets only on the multi-chunk path, so the next call starts from 0
             // again.
             indexlocal = 0;
-            return strs;
+            return chunks;
         }
 
         /// <summary>
@@ -204,31 +204,31 @@ namespace Cylatra.Chinese
         /// strips the JSON quote separators and escapes. If that span is empty, the whole response
         /// is returned instead.
         /// </summary>
-        private static string GetResult(string p)
+        private static string GetResult(string response)
         {
-            string insideStr = Text.GetInsideStr(p, "TranslatedText", "TranslatedTextSentenceLengths");
-            if (string.IsNullOrEmpty(insideStr))
+            string translated = Text.GetInsideStr(response, "TranslatedText", "TranslatedTextSentenceLengths");
+            if (string.IsNullOrEmpty(translated))
             {
-                insideStr = p;
+                translated = response;
             }
-            insideStr = Regex.Unescape(insideStr.Replace("\":\"", "").Replace("\",\"", ""));
-            return insideStr;
+            translated = Regex.Unescape(translated.Replace("\":\"", "").Replace("\",\"", ""));
+            return translated;
         }
 
         public static string RandChar(int num)
         {
-            string str = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
-            string randChare = "";
-            int num1 = 0;
+            string chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+            string randChars = "";
+            int index = 0;
             // Seeding from a new GUID keeps instances created in quick succession from producing
             // the same sequence.
             Random random = new Random(Guid.NewGuid().GetHashCode());
             for (int i = 0; i < num; i++)
             {
-                num1 = random.Next(str.Length);
-                randChare = string.Concat(randChare, str[num1].ToString());
+                index = random.Next(chars.Length);
+                randChars = string.Concat(randChars, chars[index].ToString());
             }
-            return randChare;
+            return randChars;
         }
     }
 }
