@@ -27,8 +27,8 @@ namespace Cylatra.Chinese
             string type = "ZH_CN2EN";
             if (direction != "cn-en")
             {
-                string[] strArrays = direction.Split(new char[] { '>' });
-                type = string.Concat(strArrays[0], "2", strArrays[1]).ToUpper().Replace('-', '_');
+                string[] languages = direction.Split(new char[] { '>' });
+                type = string.Concat(languages[0], "2", languages[1]).ToUpper().Replace('-', '_');
             }
             HttpProc httpProc = new HttpProc()
             {
