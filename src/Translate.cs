@@ -51,7 +51,6 @@ namespace Cylatra.Chinese
         /// </summary>
         public static string AutoTranslate(string content, string direction)
         {
-            string translateResult;
             if (string.IsNullOrEmpty(direction))
             {
                 direction = Translate.cn2en;
@@ -61,34 +60,26 @@ namespace Cylatra.Chinese
             {
                 if (translateType == "inner")
                 {
-                    translateResult = "内置翻译功能已取消";
-                    return translateResult;
+                    return "内置翻译功能已取消";
                 }
                 else if (translateType == "google")
                 {
-                    translateResult = GoogleTranslate.AutoTranslate(content, direction);
-                    return translateResult;
+                    return GoogleTranslate.AutoTranslate(content, direction);
                 }
                 else if (translateType == "bing")
                 {
-                    translateResult = BingTranslate.AutoTranslate(content, direction);
-                    return translateResult;
+                    return BingTranslate.AutoTranslate(content, direction);
                 }
                 else if (translateType == "youdao")
                 {
-                    translateResult = YouDaoTranslate.AutoTranslate(content, direction);
-                    return translateResult;
+                    return YouDaoTranslate.AutoTranslate(content, direction);
                 }
             }
-            translateResult = "";
-            return translateResult;
+            return "";
         }
 
         public static string AutoTranslate(string content, string direction, string selectTranslateType)
         {
-            string translateResult;
-            
-
             // Here "inner" is mapped to google, so the "inner" branch below is never reached from
             // this overload.
             if (selectTranslateType == "inner")
@@ -105,27 +96,22 @@ namespace Cylatra.Chinese
             {
                 if (selectTranslateType == "inner")
                 {
-                    translateResult = "内置翻译功能已取消";
-                    return translateResult;
+                    return "内置翻译功能已取消";
                 }
                 else if (selectTranslateType == "google")
                 {
-                    translateResult = GoogleTranslate.AutoTranslate(content, direction);
-                    return translateResult;
+                    return GoogleTranslate.AutoTranslate(content, direction);
                 }
                 else if (selectTranslateType == "bing")
                 {
-                    translateResult = BingTranslate.AutoTranslate(content, direction);
-                    return translateResult;
+                    return BingTranslate.AutoTranslate(content, direction);
                 }
                 else if (selectTranslateType == "youdao")
                 {
-                    translateResult = YouDaoTranslate.AutoTranslate(content, direction);
-                    return translateResult;
+                    return YouDaoTranslate.AutoTranslate(content, direction);
                 }
             }
-            translateResult = "";
-            return translateResult;
+            return "";
         }
     }
 }
